@@ -285,10 +285,9 @@ namespace Servo_Configuration_Utility
         }
 
         /// <summary>
-        /// Collects one frame: it must start with 0x55 and ends at the first 0xAA byte read,
-        /// wherever that falls. It returns null on a read timeout (ReadTimeout is 1000 ms), on a
-        /// wrong first byte, or when 20 bytes pass without 0xAA. Bytes after the end byte are left
-        /// as zero.
+        /// Collects one 20-byte frame: it must start with 0x55 and end with 0xAA in byte 19, so a
+        /// data byte of 0xAA does not end it early. It returns null on a read timeout (ReadTimeout
+        /// is 1000 ms), on a wrong first byte, or when byte 19 is not 0xAA.
         /// </summary>
         private byte[] readFromDevice()
         {
@@ -299,8 +298,8 @@ namespace Servo_Configuration_Utility
             byte val = 0;
             int cursor = 0;
 
-            /* Read the input stream until we found an end byte (0xAA), then we save it to the buffer */
-            while (val != 0xAA)
+            /* Read the 20 bytes of a frame into the buffer; the last one must be the end byte (0xAA) */
+            while (cursor < 20)
             {
                 int byte_count = -1;
 
@@ -329,7 +328,7 @@ namespace Servo_Configuration_Utility
                 
             }
 
-            return buffer;
+            return val == 0xAA ? buffer : null;
         }
 
         /// <summary>
@@ -343,11 +342,12 @@ namespace Servo_Configuration_Utility
             buffer[0] = 0x55;
             buffer[19] = 0xAA;
 
-            writeToDevice(buffer);
-
             try
             {
-                // A null from either read sends this method to the error branch below.
+                writeToDevice(buffer);
+
+                // A null from either read, or a failed write or read, sends this method to the
+                // error branch below.
                 readFromDevice();   /* Skip the ack back */
 
                 buffer = readFromDevice();
@@ -355,6 +355,7 @@ namespace Servo_Configuration_Utility
             catch (Exception e)
             {
                 log("[ERROR]:", e.ToString());
+                buffer = null;
             }
             
 
@@ -435,13 +436,21 @@ namespace Servo_Configuration_Utility
             buffer[18] = checksum;
             buffer[19] = 0xAA;
 
-            writeToDevice(buffer);
+            try
+            {
+                writeToDevice(buffer);
 
 
-            // As with reads, the device sends an acknowledge frame before the reply frame.
-            readFromDevice();   /* Skip the ack back */
+                // As with reads, the device sends an acknowledge frame before the reply frame.
+                readFromDevice();   /* Skip the ack back */
 
-            buffer = readFromDevice();
+                buffer = readFromDevice();
+            }
+            catch (Exception e)
+            {
+                log("[ERROR]:", e.ToString());
+                buffer = null;
+            }
 
             // Only the reply's framing bytes are checked; its checksum byte is not.
             if (buffer == null || buffer[0] != 0x55 || buffer[19] != 0xAA)
@@ -543,8 +552,16 @@ namespace Servo_Configuration_Utility
                 }
 
                 // Properties absent from the file keep the default 0 of a new ServoConfig. Keys
-                // must match the property names, since matching is case-sensitive by default.
-                servo_config = JsonSerializer.Deserialize<ServoConfig>(txt);
+                // must match the property names, since matching is case-sensitive by default. A
+                // file that does not parse, or holds null, leaves the current values in place.
+                try
+                {
+                    servo_config = JsonSerializer.Deserialize<ServoConfig>(txt) ?? servo_config;
+                }
+                catch (JsonException ex)
+                {
+                    log("[ERROR]:", ex.ToString());
+                }
             }
 
             // Runs even when the dialog is cancelled, which simply re-shows the current values.
