@@ -301,22 +301,22 @@ namespace Servo_Configuration_Utility
             /* Read the 20 bytes of a frame into the buffer; the last one must be the end byte (0xAA) */
             while (cursor < 20)
             {
-                int byte_count = -1;
+                int next_byte = -1;
 
                 try
                 {
-                    byte_count = device.ReadByte();
+                    next_byte = device.ReadByte();
                 }
-                catch (TimeoutException e)
+                catch (TimeoutException)
                 {
                     return null;
                 }
 
                 // ReadByte returns -1 only at end of stream; such a result is ignored and the loop
                 // reads again.
-                if(byte_count != -1)
+                if(next_byte != -1)
                 {
-                    val = (byte)byte_count;
+                    val = (byte)next_byte;
 
                     if (cursor >= 20 || (cursor == 0 && val != 0x55)) /* Check reading format */
                         return null;
