@@ -1,7 +1,6 @@
 using Microsoft.Win32;
 using Servo_Configuration_Utility.Properties;
 using System;
-using System.Diagnostics.Eventing.Reader;
 using System.IO;
 using System.IO.Ports;
 using System.Text.Json;
@@ -413,7 +412,7 @@ namespace Servo_Configuration_Utility
             buffer[4] = (byte)servo_config.upper_angle_limit;
             buffer[5] = (byte)servo_config.deadband;
             buffer[6] = (byte)servo_config.integration_time;
-            buffer[7] = (byte)(servo_config.kd & (0xFF ));
+            buffer[7] = (byte)(servo_config.kd & 0xFF);
             buffer[8] = (byte)(servo_config.kd >> 8);
             buffer[9] = (byte)(servo_config.pwm_min_pulse_width & 0xFF);
             buffer[10] = (byte)(servo_config.pwm_min_pulse_width >> 8);
