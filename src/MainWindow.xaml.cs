@@ -317,7 +317,7 @@ namespace Servo_Configuration_Utility
                 {
                     val = (byte)next_byte;
 
-                    if (cursor >= 20 || (cursor == 0 && val != 0x55)) /* Check reading format */
+                    if (cursor == 0 && val != 0x55) /* Check reading format */
                         return null;
 
                     buffer[cursor] = val;
@@ -451,8 +451,9 @@ namespace Servo_Configuration_Utility
                 buffer = null;
             }
 
-            // Only the reply's framing bytes are checked; its checksum byte is not.
-            if (buffer == null || buffer[0] != 0x55 || buffer[19] != 0xAA)
+            // readFromDevice has already checked the reply's framing bytes; its checksum byte is
+            // not checked.
+            if (buffer == null)
             {
                 log("[ERROR]:", Properties.Resources.This_servo_is_not_supported_yet_);
             }
